@@ -348,6 +348,7 @@ namespace AlroVex.NetworkLibrary.DnsEngine
                     recvStm.Flush();
 
                     int totalread = 0;
+                    int soaCount = 0;
                     while (true)
                     {
 
@@ -371,11 +372,15 @@ namespace AlroVex.NetworkLibrary.DnsEngine
                             return new DnsResponse(DnsResponseStatus.Error);
 
                         // A packet of type AXFR keeps the loop reading further messages, each
-                        // replacing the previous response. Any other type is returned at once.
+                        // replacing the previous response, until the SOA record that closes the
+                        // zone has come. Any other type is returned at once.
                         if (!(response.Packet.DnsType == DnsRecordType.AXFR))
                         {
                             return response;
                         }
+                        soaCount += response.Answers.FindAll(answer => answer.Record is DnsResponseRecordSoa).Count;
+                        if (soaCount > 1)
+                            return response;
 
                     }
                 }
