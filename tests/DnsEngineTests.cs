@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Sockets;
 using pelmefen.SmallReportRenderer;
 using AlroVex.NetworkLibrary.DnsEngine;
 using Xunit;
@@ -80,11 +81,25 @@ namespace AlroVex.NetworkLibrary.Tests
         }
 
         [Fact]
-        public void NoServerAnsweringGivesTimeout()
+        public void SubdomainsKeepsEachMessageOfALargeZone()
         {
-            DnsLookup lookup = NewLookup(10054);
+            List<string> report = Lines(NewLookup(10053).LookupInfo("big.test", DnsLookup.DnsReportKind.Subdomains));
+            Assert.Equal(2003, report.Count);
+            Assert.Contains("host1.big.test A 127.0.1.2", report);
+        }
+
+        [Theory]
+        [InlineData(TransportType.Udp, "Status Timeout")]
+        [InlineData(TransportType.Tcp, "Status Error")]
+        public void NoServerAnsweringGivesTimeoutOrError(TransportType transport, string status)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            DnsLookup lookup = NewLookup(((IPEndPoint)listener.LocalEndpoint).Port);
             lookup.Timeout = 500;
-            Assert.Equal(new[] { "Status Timeout" }, Lines(lookup.LookupInfo("example.test", DnsLookup.DnsReportKind.Basic)));
+            lookup.Transport = transport;
+            Assert.Equal(new[] { status }, Lines(lookup.LookupInfo("example.test", DnsLookup.DnsReportKind.Basic)));
+            listener.Stop();
         }
 
         [Fact]

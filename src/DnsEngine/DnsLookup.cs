@@ -288,7 +288,7 @@ namespace AlroVex.NetworkLibrary.DnsEngine
             byte[] bufin = new byte[512];
             for (int i = 0; i < testAddresses.Count; i++)
             {
-                Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                Socket s = new Socket(testAddresses[i].AddressFamily, SocketType.Dgram, ProtocolType.Udp);
                 s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, timeout);
                 // A send or receive failure, including the receive timeout, moves on to the next
                 // endpoint. When all endpoints fail, or the list is empty, the result has Timeout
@@ -320,7 +320,7 @@ namespace AlroVex.NetworkLibrary.DnsEngine
             for (int i = 0; i < testAddresses.Count; i++)
             {
 
-                TcpClient s = new TcpClient();
+                TcpClient s = new TcpClient(testAddresses[i].AddressFamily);
                 s.ReceiveTimeout = timeout;
                 try
                 {
@@ -363,28 +363,41 @@ namespace AlroVex.NetworkLibrary.DnsEngine
                         }
                         totalread += count;
                         bufin = new byte[count];
-                        recvStm.Read(bufin, 0, count);
+                        // Read may return fewer bytes than asked for, so it is repeated until the
+                        // whole message has come.
+                        for (int read = 0, got; read < count; read += got)
+                            if ((got = recvStm.Read(bufin, read, count - read)) <= 0)
+                                throw new SocketException();
 
+                        DnsResponse previous = response;
                         response = new DnsResponse(testAddresses[i], bufin, count);
+                        // Each further message of a zone transfer keeps the answers read before it.
+                        if (totalread > count)
+                            response.Answers.InsertRange(0, previous.Answers);
 
                         // A nonzero RCODE returns an error at once without trying other endpoints.
                         if (response.Packet.RCODE != 0)
                             return new DnsResponse(DnsResponseStatus.Error);
 
-                        // A packet of type AXFR keeps the loop reading further messages, each
-                        // replacing the previous response, until the SOA record that closes the
-                        // zone has come. Any other type is returned at once.
-                        if (!(response.Packet.DnsType == DnsRecordType.AXFR))
+                        // A zone transfer keeps the loop reading further messages, which may carry
+                        // no question, until the SOA record that closes the zone has come. Any
+                        // other type is returned at once.
+                        if (!(DnsType == DnsRecordType.AXFR))
                         {
                             return response;
                         }
-                        soaCount += response.Answers.FindAll(answer => answer.Record is DnsResponseRecordSoa).Count;
+                        soaCount = response.Answers.FindAll(answer => answer.Record is DnsResponseRecordSoa).Count;
                         if (soaCount > 1)
                             return response;
 
                     }
                 }
                 catch (SocketException)
+                {
+
+                }
+                // A read that times out throws IOException; the next endpoint is tried as well.
+                catch (IOException)
                 {
 
                 }

@@ -12,8 +12,6 @@ namespace AlroVex.NetworkLibrary.DnsEngine.DnsPackets
     {
         public string Name { get; set; }
         public DnsRecordType DnsType { get; set; }
-        public DnsRecordClass DnsClass { get; set; }
-        public uint Ttl { get; set; }
 
         /// <summary>
         /// Decoded data of the record
@@ -37,15 +35,7 @@ namespace AlroVex.NetworkLibrary.DnsEngine.DnsPackets
         #endregion
 
         #region Public members
-        public int Id { get; private set; }
-        public int Flags { get; private set; }
         public int RCODE { get; private set; }
-
-        /// <summary>
-        /// Type and class of the first question
-        /// </summary>
-        public DnsRecordType DnsType { get; private set; }
-        public DnsRecordClass DnsClass { get; private set; }
 
         public List<DnsResourceRecord> Answers { get; private set; }
         public List<DnsResourceRecord> Authorities { get; private set; }
@@ -56,23 +46,18 @@ namespace AlroVex.NetworkLibrary.DnsEngine.DnsPackets
         {
             this.data = new byte[count];
             Array.Copy(data, this.data, count);
-            Id = ReadUInt16();
-            Flags = ReadUInt16();
-            RCODE = Flags & 0xF;
+            // The id is skipped; the response code ends the flags.
+            position = 2;
+            RCODE = ReadUInt16() & 0xF;
             int questions = ReadUInt16();
             int answers = ReadUInt16();
             int authorities = ReadUInt16();
             int additionals = ReadUInt16();
+            // Questions are skipped: a name, then type and class
             for (int i = 0; i < questions; i++)
             {
                 ReadName();
-                DnsRecordType dnsType = (DnsRecordType)ReadUInt16();
-                DnsRecordClass dnsClass = (DnsRecordClass)ReadUInt16();
-                if (i == 0)
-                {
-                    DnsType = dnsType;
-                    DnsClass = dnsClass;
-                }
+                position += 4;
             }
             Answers = ReadRecords(answers);
             Authorities = ReadRecords(authorities);
@@ -120,8 +105,8 @@ namespace AlroVex.NetworkLibrary.DnsEngine.DnsPackets
                 DnsResourceRecord record = new DnsResourceRecord();
                 record.Name = ReadName();
                 record.DnsType = (DnsRecordType)ReadUInt16();
-                record.DnsClass = (DnsRecordClass)ReadUInt16();
-                record.Ttl = ReadUInt32();
+                // Class and time to live are skipped
+                position += 6;
                 int length = ReadUInt16();
                 int end = position + length;
                 record.Record = ReadRecordData(record.DnsType, length);
