@@ -115,7 +115,7 @@ namespace AlroVex.NetworkLibrary.PingEngine
         public void StartScanning()
         {
             aborted = false;
-            // Results of an earlier scan are dropped here; the list then grows from the scan
+            // Results of an earlier scan are dropped here; the list then grows on the form's
             // thread while the scan runs.
             foundedAddresses.Clear();
             Thread scanningThread = new Thread(ScanThread);
@@ -136,9 +136,9 @@ namespace AlroVex.NetworkLibrary.PingEngine
         {
             IPAddress testAddress = StartAddress;
             Ping pingEngine = new Ping();
-            // FinishAddress itself is never pinged; the loop ends only on an exact match with it
-            // or on Abort.
-            while (!(testAddress.Equals(FinishAddress)) && !Aborted)
+            // FinishAddress itself is never pinged; the loop ends once the address reaches or
+            // passes it, or on Abort.
+            while (IsBefore(testAddress, FinishAddress) && !Aborted)
             {
                 if (TestingAddress != null && !Aborted)
                     messageform.Invoke(TestingAddress, this, new AddressPingEventArgs(testAddress));
@@ -148,7 +148,7 @@ namespace AlroVex.NetworkLibrary.PingEngine
                 PingReply reply = pingEngine.Send(testAddress, 2000);
                 if (reply.Status == IPStatus.Success)
                 {
-                    foundedAddresses.Add(testAddress);
+                    messageform.Invoke(AddressFoundedInternalDelegate, this, new AddressPingEventArgs(testAddress));
                     // AddressFounded is raised directly on the scan thread, not through the form,
                     // so its handlers run off the UI thread.
                     if (AddressFounded != null)
@@ -156,12 +156,25 @@ namespace AlroVex.NetworkLibrary.PingEngine
                 }
                 testAddress = IncAddress(testAddress);
             }
+            pingEngine.Dispose();
 
             // No finish event is raised after Abort.
             if (ScanningHasFinished != null && !Aborted)
                 messageform.Invoke(ScanningHasFinished, this, new EventArgs());
 
 
+        }
+
+        /// <summary>
+        /// Whether address comes before limit
+        /// </summary>
+        private static bool IsBefore(IPAddress address, IPAddress limit)
+        {
+            byte[] ip = address.GetAddressBytes(), last = limit.GetAddressBytes();
+            int i = 0;
+            while (i < ip.Length - 1 && ip[i] == last[i])
+                i++;
+            return ip[i] < last[i];
         }
 
         public static IPAddress IncAddress(IPAddress address)
