@@ -371,9 +371,6 @@ namespace AlroVex.NetworkLibrary.DnsEngine
 
                         DnsResponse previous = response;
                         response = new DnsResponse(testAddresses[i], bufin, count);
-                        // Each further message of a zone transfer keeps the answers read before it.
-                        if (totalread > count)
-                            response.Answers.InsertRange(0, previous.Answers);
 
                         // A nonzero RCODE returns an error at once without trying other endpoints.
                         if (response.Packet.RCODE != 0)
@@ -386,7 +383,10 @@ namespace AlroVex.NetworkLibrary.DnsEngine
                         {
                             return response;
                         }
-                        soaCount = response.Answers.FindAll(answer => answer.Record is DnsResponseRecordSoa).Count;
+                        soaCount += response.Answers.FindAll(answer => answer.Record is DnsResponseRecordSoa).Count;
+                        // Each further message of a zone transfer keeps the answers read before it.
+                        if (totalread > count)
+                            response.Answers.InsertRange(0, previous.Answers);
                         if (soaCount > 1)
                             return response;
 
