@@ -295,10 +295,9 @@ namespace AlroVex.NetworkLibrary.DnsEngine
                 // status.
                 try
                 {
-                    s.SendTo(request.Data, (EndPoint)testAddresses[i]);
+                    s.SendTo(request.Data, testAddresses[i]);
                     int count = s.Receive(bufin);
-                    DnsResponse response = new DnsResponse(testAddresses[i], bufin, count);
-                    return response;
+                    return new DnsResponse(testAddresses[i], bufin, count);
                 }
                 catch (SocketException)
                 {
@@ -379,7 +378,7 @@ namespace AlroVex.NetworkLibrary.DnsEngine
                         // A zone transfer keeps the loop reading further messages, which may carry
                         // no question, until the SOA record that closes the zone has come. Any
                         // other type is returned at once.
-                        if (!(DnsType == DnsRecordType.AXFR))
+                        if (DnsType != DnsRecordType.AXFR)
                         {
                             return response;
                         }
